@@ -80,6 +80,12 @@ namespace SelnoVan
 					if (_Timer != null) { _Timer.Dispose(); _Timer = null; }
 				}
 				Debug.WriteLine(e.ToString());
+
+				// The request was never sent, so sign-in ends here, as at the end of AuthCB.
+				if (_ACB != null)
+					_ACB(this);
+				if (_Event != null)
+					_Event.Set();
 			}
 			finally
 			{

@@ -320,9 +320,9 @@ namespace SelnoVan {
                     else if( image._Rotate == 270 )
                         bitmap.RotateFlip( RotateFlipType.Rotate270FlipNone );
                     
-                    // Only images over 3200 pixels on a side are re-encoded, as JPEG at quality 85
-                    // within 2500 pixels. Anything smaller is copied byte for byte.
-                    if( bitmap.Width > _ImageResizeThreshold || bitmap.Height > _ImageResizeThreshold ) {
+                    // Rotated images and images over 3200 pixels on a side are re-encoded, as JPEG
+                    // at quality 85 within 2500 pixels. Anything else is copied byte for byte.
+                    if( image._Rotate != 0 || bitmap.Width > _ImageResizeThreshold || bitmap.Height > _ImageResizeThreshold ) {
                         int maxWidth = _ImageResizeTarget, maxHeight = _ImageResizeTarget;
 
                         // If SaveResize returns false, _UploadFile stays unset and the image still
@@ -542,9 +542,10 @@ namespace SelnoVan {
             AddLog( "Cancelling..." );
             DialogResult = DialogResult.Cancel;
             btnCancel.Enabled = false;
-            // Blocks the UI thread until the worker finishes. The worker's AddLog calls use
-            // Invoke, which could deadlock here.
-            _Event.WaitOne();
+            // Waits for the worker to finish, handling its Invoke calls (AddLog, progress) in the
+            // meantime so that they cannot deadlock against this wait.
+            while( !_Event.WaitOne( 50, false ) )
+                Application.DoEvents();
             Close();
         }
 
@@ -564,7 +565,9 @@ namespace SelnoVan {
                 Debug.WriteLine( "Stopping... (FormUpload_Closing)" );
                 _Stop = true;
                 AddLog( "Cancelling..." );
-                _Event.WaitOne();
+                // Same wait as in btnCancel_Click, handling the worker's Invoke calls.
+                while( !_Event.WaitOne( 50, false ) )
+                    Application.DoEvents();
             }
             // Runs on every close, so the temp copies are removed only after the worker can no
             // longer read them.

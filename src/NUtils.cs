@@ -293,7 +293,7 @@ namespace SelnoVan
             int flags2 = (int)flags;
             int flagToTest2 = (int)flagToTest;
 
-            return ((flags2 & flagToTest2) > 0);
+            return ((flags2 & flagToTest2) != 0);
         }
 
 

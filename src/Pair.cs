@@ -205,8 +205,8 @@ namespace SelnoVan
 			if ( colonPos == -1 )
 				return new Pair( line, null );
 
-			string left = StringUtils.Trim( line.Substring( 0, colonPos ) );
-			string right = StringUtils.Trim( line.Substring( colonPos + 1 ) );
+			string left = StringUtils.Trim( line.Substring( 0, colonPos ), "" );
+			string right = StringUtils.Trim( line.Substring( colonPos + 1 ), "" );
 
 			return new Pair( left, right );
 		}

@@ -336,6 +336,8 @@ namespace SelnoVan
             catch (Exception e)
             {
                 Debug.WriteLine(e.ToString());
+                // Closing the stream would run the failed final block again and throw.
+                cs = null;
                 return null;
             }
             finally
@@ -371,6 +373,7 @@ namespace SelnoVan
              *  We expect that we will receive an UTF8 array of encrypted bytes.
              */
             byte[] bytes = DecryptBytes(encryptedString, key, iv);
+            if (bytes == null) return null;
             string str = Encoding.UTF8.GetString(bytes);
 
             // This removes the zero bytes left after the plaintext. It also removes any '\0' at

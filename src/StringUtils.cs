@@ -161,8 +161,8 @@ namespace SelnoVan {
 			} // end for each character in the source string
 
 			// if there's a span right at the end of the string, transfer it, too
-			if (i > spanStart)
-			  sb.Append(val, spanStart, i-spanStart);
+			if (n > spanStart)
+			  sb.Append(val, spanStart, n-spanStart);
 
 			return sb.ToString();
 		}
@@ -494,10 +494,10 @@ namespace SelnoVan {
 			
 			int halfChars = maxChars / 2;
 			
-			int temp = maxChars;
-			// Walks back from index maxChars, which exists because the phrase is longer than
-			// maxChars, looking for whitespace, punctuation or a symbol to break on. The result is
-			// 'temp' characters plus "...".
+			int temp = maxChars - 3;
+			// Walks back from index maxChars-3, which leaves room for the ellipsis, looking for
+			// whitespace, punctuation or a symbol to break on. The result is 'temp' characters
+			// plus "...".
 			while (temp > halfChars) {
 				char c = phrase[temp];
 				if (char.IsLetterOrDigit(c)) {
