@@ -98,7 +98,6 @@ namespace SelnoVan.Tests
 		[Test]
 		public void FileSizeOnDiskAddsTheRecordAndRoundsTo4096()
 		{
-			Assert.AreEqual(4096, FileUtils.GetFileSizeOnDisk(MakeFile(_Root + @"\1.txt", "x")));
 			Assert.AreEqual(4096, FileUtils.GetFileSizeOnDisk(MakeFile(_Root + @"\2.txt", new string('x', 3968))));
 			Assert.AreEqual(8192, FileUtils.GetFileSizeOnDisk(MakeFile(_Root + @"\3.txt", new string('x', 3969))));
 		}

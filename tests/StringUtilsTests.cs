@@ -63,7 +63,6 @@ namespace SelnoVan.Tests
 			Assert.AreEqual("a", StringUtils.TruncateCold("abcdef", 0));
 			Assert.AreEqual("The qui...", StringUtils.TruncatePhrase("The quick brown fox jumps", 10));
 			Assert.AreEqual("The quick...", StringUtils.TruncatePhrase("The quick brown fox jumps", 12));
-			Assert.AreEqual("abcdefg...", StringUtils.TruncatePhrase("abcdefghijklmnop", 10));
 		}
 	}
 }

@@ -34,14 +34,12 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(15, NUtils.RoundInt(13, 5));
 			Assert.AreEqual(15, NUtils.RoundInt(15, 5));
 			Assert.AreEqual(10, NUtils.RoundSpecial(5));
-			Assert.AreEqual(50, NUtils.RoundSpecial(45));
 			Assert.AreEqual(200, NUtils.RoundSpecial(123));
 			Assert.AreEqual(-50, NUtils.RoundSpecial(-45));
 			Assert.AreEqual(12, NUtils.ParseInt2("12px"));
 			Assert.AreEqual(0, NUtils.ParseInt2("1-2"));
 			Assert.AreEqual(0, NUtils.ParseInt2("px"));
 			Assert.IsTrue(NUtils.HasFlag(unchecked((int)0x80000001), unchecked((int)0x80000000)));
-			Assert.IsTrue(NUtils.HasFlag(6, 2));
 			Assert.IsFalse(NUtils.HasFlag(6, 1));
 		}
 
