@@ -33,7 +33,7 @@ namespace SelnoVan.Tests
 		/// <summary>The names of the photos stored in one of ann's albums, sorted.</summary>
 		public string[] Photos(string album)
 		{
-			string dir = Path.Combine(Path.Combine(Data, User), album);
+			string dir = AlbumDir(album);
 			if (!Directory.Exists(dir))
 				return new string[0];
 			string[] names = Array.ConvertAll(Directory.GetFiles(dir), Path.GetFileName);
@@ -43,7 +43,12 @@ namespace SelnoVan.Tests
 
 		public Image Photo(string album, string name)
 		{
-			return Image.FromFile(Path.Combine(Path.Combine(Path.Combine(Data, User), album), name));
+			return Image.FromFile(Path.Combine(AlbumDir(album), name));
+		}
+
+		private string AlbumDir(string album)
+		{
+			return Path.Combine(Path.Combine(Data, User), album);
 		}
 
 		public void Dispose()

@@ -184,7 +184,7 @@ namespace SelnoVan.Stubs
 			if (string.IsNullOrWhiteSpace(title) || photo == null)
 				return 400;
 
-			string dir = Path.Combine(Path.Combine(_Data, email), album);
+			string dir = AlbumDir(email, album);
 			Directory.CreateDirectory(dir);
 			string name = Path.GetFileName(title), ext = Path.GetExtension(fileName);
 			string path = Path.Combine(dir, name + ext);
@@ -212,9 +212,14 @@ namespace SelnoVan.Stubs
 			return Lines("albums.txt").Where(l => l.Length == 3 && Same(l[0], email));
 		}
 
+		private string AlbumDir(string email, string album)
+		{
+			return Path.Combine(Path.Combine(_Data, email), album);
+		}
+
 		private string[] Photos(string email, string album)
 		{
-			string dir = Path.Combine(Path.Combine(_Data, email), album);
+			string dir = AlbumDir(email, album);
 			return Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0];
 		}
 
