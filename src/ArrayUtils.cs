@@ -66,6 +66,9 @@ namespace SelnoVan
 
 				switch( t.Name )
 				{
+					case "Boolean":
+						alDst.Add( (bool) o );
+						break;
 					case "Byte":
 						alDst.Add( (byte) o );
 						break;

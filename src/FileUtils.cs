@@ -575,7 +575,8 @@ namespace SelnoVan
 		public static int GetFileSizeOnDisk( string fileName )
 		{
 			FileInfo fi = new FileInfo( fileName );
-			return GetFileSizeOnDisk( fi );
+			// Cast to int, so this estimate only holds for files below 2 GB.
+			return ( int)GetFileSizeOnDisk( fi );
 		}
 
 
@@ -586,14 +587,13 @@ namespace SelnoVan
 		/// and estimate the # of sectors from that, which is too much bother for the
 		/// level of granulartity needed, so only approximation is used.
 		/// </summary>
-		public static int GetFileSizeOnDisk( FileInfo fi )
+		public static long GetFileSizeOnDisk( FileInfo fi )
 		{
-			// The length is cast to int, so this estimate only holds for files below 2 GB.
-			int len = ( int)fi.Length;
+			long len = fi.Length;
 			// 128 bytes are added for each file's record, and the total is then rounded to 4096; a
 			// 1-byte file counts as 4096.
 			len += 128; //  FILE RECORD overhead
-			NUtils.RoundInt( ref len, 4096 ); //  round to block size;
+			len = ( len + 4095 ) / 4096 * 4096; //  round to block size;
 
 			return len;
 		}
@@ -609,11 +609,10 @@ namespace SelnoVan
 				FileInfo fiTarg = new FileInfo( targetFile );
 
 				// A target that does not exist reports a very early write time, so a missing
-				// target is always copied. The result of CopyFile is ignored, so a failed copy
-				// still returns true.
+				// target is always copied. A failed copy returns false.
 				if ( fiSrc.LastWriteTimeUtc > fiTarg.LastWriteTimeUtc )
 				{
-					CopyFile( sourceFile, targetFile );
+					return CopyFile( sourceFile, targetFile );
 				}
 
 				return true;
@@ -858,9 +857,13 @@ namespace SelnoVan
 					8192, FileOptions.SequentialScan );
 				
 				byte[] data = new byte[ fi.Length ];
-				// A single Read is trusted to fill the whole buffer; the buffer's size comes from
-				// the length read before the file was opened.
-				fs.Read( data, 0, data.Length );	
+				// The buffer's size comes from the length read before the file was opened; Read is
+				// repeated until it is full or the file ends, and a file that shrank is cut short.
+				int len = 0, read;
+				while ( len < data.Length && ( read = fs.Read( data, len, data.Length - len ) ) > 0 )
+					len += read;
+				if ( len < data.Length )
+					Array.Resize( ref data, len );
 				
 				return data;
 			}
@@ -896,12 +899,16 @@ namespace SelnoVan
 			string tmpFile = Path.GetTempFileName();
 			byte[] data = ReadAllBytes( sourceFile );
 			if ( data == null )
+			{
+				DeleteFile( tmpFile );
 				return false;
+			}
 
 			FileInfo fiSource = new FileInfo( sourceFile );
 
 			FileStream fs = null;
 			GZipStream gzs = null;
+			bool compressed = false;
 			try
 			{
 				fs = new FileStream( tmpFile, FileMode.Create, FileAccess.Write );
@@ -911,6 +918,7 @@ namespace SelnoVan
 				gzs.Write( data, 0, data.Length );
 				gzs.Flush();
 				fs.Flush();
+				compressed = true;
 			}
 			catch ( Exception e )
 			{
@@ -923,6 +931,9 @@ namespace SelnoVan
 					gzs.Close();
 				if ( fs != null )
 					fs.Close();
+				// A failed compression leaves no temp file behind.
+				if ( !compressed )
+					DeleteFile( tmpFile );
 			}
 
 			try

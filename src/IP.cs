@@ -31,7 +31,7 @@ namespace SelnoVan
 
 		public override bool Equals(object obj)
 		{
-			if (obj == null)
+			if (!(obj is IP))
 				return false;
 			return ((IP)obj)._Address == _Address;
 		}
@@ -48,12 +48,12 @@ namespace SelnoVan
 
 		public static bool operator ==(IP lhs, IP rhs)
 		{
-			return lhs.Equals(rhs);
+			return object.Equals(lhs, rhs);
 		}
 
 		public static bool operator !=(IP lhs, IP rhs)
 		{
-			return (lhs._Address != rhs._Address);
+			return !object.Equals(lhs, rhs);
 		}
 
 		public static IP Parse(string dotQuad)

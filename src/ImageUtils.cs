@@ -326,7 +326,7 @@ namespace SelnoVan
                 if (bmOrig.Width > bmOrig.Height)
                 {
                     y1 = 0;
-                    y2 = bmOrig.Height - 1;
+                    y2 = bmOrig.Height;
 
                     // The extra width is split evenly. For 400x300, dx is 100, x1 is 50 and x2 is
                     // 350.
@@ -337,7 +337,7 @@ namespace SelnoVan
                 else
                 {
                     x1 = 0;
-                    x2 = bmOrig.Width - 1;
+                    x2 = bmOrig.Width;
                     
                     int dy = bmOrig.Height - bmOrig.Width;
                     y1 = dy / 2;
@@ -472,8 +472,9 @@ namespace SelnoVan
             if (x1 == x2 || y1 == y2)
                 return false;
 
-            int max_x = bmOrig.Width - 1;
-            int max_y = bmOrig.Height - 1;
+            // x2 and y2 lie just past the crop, so they may reach Width and Height.
+            int max_x = bmOrig.Width;
+            int max_y = bmOrig.Height;
             int temp;
             if (x1 > x2)
             {
@@ -509,8 +510,8 @@ namespace SelnoVan
             Graphics gfx = null;
             try
             {
-                // Keeps the source pixel format.
-                bmCropped = new Bitmap(width, height, bmOrig.PixelFormat);
+                // Keeps the source pixel format, except an indexed one, which Graphics cannot draw on.
+                bmCropped = new Bitmap(width, height, (bmOrig.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : bmOrig.PixelFormat);
                 gfx = Graphics.FromImage(bmCropped);
                 gfx.DrawImage(bmOrig, dstRect, srcRect, GraphicsUnit.Pixel);
 

@@ -218,8 +218,8 @@ namespace SelnoVan
 
 
         /// <summary>
-        /// Works like ParseInt2 but also accepts '.', so "3.5kg" gives 3.5. The null format
-        /// provider means the current culture is used.
+        /// Works like ParseInt2 but also accepts '.', so "3.5kg" gives 3.5. The invariant culture
+        /// is used, so '.' is the decimal point whatever the current culture.
         /// </summary>
         static public double ParseDouble2(string dstr)
         {
@@ -245,7 +245,7 @@ namespace SelnoVan
             else
             {
                 double rdval;
-                if (double.TryParse(dstr.Substring(0, i), NumberStyles.Any, null, out rdval))
+                if (double.TryParse(dstr.Substring(0, i), NumberStyles.Any, CultureInfo.InvariantCulture, out rdval))
                 {
                     return rdval;
                 }

@@ -39,10 +39,9 @@ namespace SelnoVan
 		/// </summary>
 		public override bool Equals( object obj )
 		{
-			if ( obj == null )
+			if ( !( obj is Pair ) )
 				return false;
 
-			// The cast throws when obj is not a Pair.
 			Pair p = ( Pair)obj;
 			if ( _First == null )
 			{

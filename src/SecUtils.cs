@@ -63,8 +63,8 @@ namespace SelnoVan
         static public int GetRandomInt()
         {
             uint n = GetRandomUInt();
-            // The 32 random bits are read as signed and the sign is then dropped.
-            return Math.Abs((int)n);
+            // The 32 random bits are read as signed and the sign bit is then dropped.
+            return (int)(n & int.MaxValue);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SelnoVan
             uint n = GetRandomUInt();
             
             int val = (int)n;
-            if (val < 0) val = -1 * val;
+            if (val < 0) val &= int.MaxValue;
 
             val = min + (val % (max - min));
             return val;
@@ -123,7 +123,7 @@ namespace SelnoVan
         static public long GetRandomLong()
         {
             ulong ul = GetRandomULong();
-            return Math.Abs((long)ul);
+            return (long)(ul & long.MaxValue);
         }
 
         static public ulong GetRandomULong()
@@ -327,10 +327,13 @@ namespace SelnoVan
                 ms = new MemoryStream(encryptedBytes);
                 cs = new CryptoStream(ms, ctd, CryptoStreamMode.Read);
 
-                // The buffer is as long as the ciphertext. Bytes that Read does not fill stay
-                // zero, and DecryptString trims them.
+                // The buffer is as long as the ciphertext, which the plaintext never exceeds; Read
+                // is repeated until the stream ends and the result is cut to the bytes read.
                 byte[] res = new byte[encryptedBytes.Length];
-                cs.Read(res, 0, res.Length);
+                int len = 0, read;
+                while ((read = cs.Read(res, len, res.Length - len)) > 0)
+                    len += read;
+                Array.Resize(ref res, len);
                 return res;
             }
             catch (Exception e)
@@ -376,8 +379,7 @@ namespace SelnoVan
             if (bytes == null) return null;
             string str = Encoding.UTF8.GetString(bytes);
 
-            // This removes the zero bytes left after the plaintext. It also removes any '\0' at
-            // either end of the original string.
+            // This removes any '\0' at either end of the original string.
             return str.Trim(new char[] { '\0' });
         }
 
@@ -421,8 +423,8 @@ namespace SelnoVan
         static public byte[] ComputeHMacSha1(string str, byte[] key)
         {
             HMACSHA1 hmac = new HMACSHA1(key);
-            // ASCII encoding turns every non-ASCII character into '?' before hashing.
-            byte[] strBytes = ASCIIEncoding.ASCII.GetBytes(str);
+            // UTF-8, so non-ASCII characters keep their own bytes; ASCII text gives the same MAC.
+            byte[] strBytes = Encoding.UTF8.GetBytes(str);
 
             byte[] hashBytes = hmac.ComputeHash(strBytes);
             return hashBytes;

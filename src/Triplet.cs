@@ -40,10 +40,9 @@ namespace SelnoVan {
 		}
 
 		public override bool Equals(Object obj) {
-			if (obj == null)
+			if (!(obj is Triplet))
 				return false;
 			
-			// A non-Triplet argument makes this cast throw instead of returning false.
 			Triplet t = (Triplet)obj;
 			
 			if (_First == null) {

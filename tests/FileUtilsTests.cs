@@ -53,6 +53,7 @@ namespace SelnoVan.Tests
 
 			Assert.IsTrue(FileUtils.CopyDir(src, _Root + @"\copy"));
 			Assert.IsTrue(FileUtils.SyncDirectories(src, sync));
+			Assert.IsFalse(FileUtils.CopyFileIfNew(src + @"\one.txt", _Root + @"\missing\one.txt"));
 
 			Assert.AreEqual(Tree(Path.Combine(_Root, "src")), Tree(Path.Combine(_Root, "copy")));
 			Assert.AreEqual(Tree(Path.Combine(_Root, "src")), Tree(Path.Combine(_Root, "sync")));
@@ -100,6 +101,11 @@ namespace SelnoVan.Tests
 		{
 			Assert.AreEqual(4096, FileUtils.GetFileSizeOnDisk(MakeFile(_Root + @"\2.txt", new string('x', 3968))));
 			Assert.AreEqual(8192, FileUtils.GetFileSizeOnDisk(MakeFile(_Root + @"\3.txt", new string('x', 3969))));
+			// A sparse file of 3 GB.
+			Directory.CreateDirectory(Path.Combine(_Root, "big"));
+			using (FileStream big = File.Create(Path.Combine(_Root, "big/big.bin")))
+				big.SetLength(3L << 30);
+			Assert.AreEqual((3L << 30) + 4096, FileUtils.GetFolderSize(_Root + @"\big"));
 		}
 
 		[Test]

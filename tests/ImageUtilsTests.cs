@@ -58,6 +58,11 @@ namespace SelnoVan.Tests
 			Assert.IsTrue(ImageUtils.CropBitmap(ref bm, 80, 70, 10, 20));
 			Assert.AreEqual(new Size(70, 50), bm.Size);
 			bm.Dispose();
+
+			Bitmap indexed = new Bitmap(20, 20, PixelFormat.Format8bppIndexed);
+			Assert.IsTrue(ImageUtils.CropBitmap(ref indexed, 0, 0, 10, 10));
+			Assert.AreEqual(new Size(10, 10), indexed.Size);
+			indexed.Dispose();
 		}
 
 		[Test]

@@ -20,6 +20,7 @@ namespace SelnoVan.Tests
 			other[0] ^= 1;
 			Assert.IsNull(SecUtils.DecryptString64(secret, other, iv));
 			Assert.IsNull(SecUtils.DecryptString(Convert.FromBase64String(secret), new byte[3], iv));
+			Assert.AreEqual(new byte[] { 1, 0, 2 }, SecUtils.DecryptBytes(SecUtils.EncryptBytes(new byte[] { 1, 0, 2 }, key, iv), key, iv));
 		}
 
 		[Test]
@@ -40,6 +41,7 @@ namespace SelnoVan.Tests
 		{
 			Assert.AreEqual("3nybhbi3iqa8ino29wqQcBydtNk=", SecUtils.ComputeHMacSha1String64(
 				"The quick brown fox jumps over the lazy dog", System.Text.Encoding.ASCII.GetBytes("key")));
+			Assert.AreNotEqual(SecUtils.ComputeHMacSha1String64("café", new byte[1]), SecUtils.ComputeHMacSha1String64("cafè", new byte[1]));
 		}
 	}
 }

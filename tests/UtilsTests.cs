@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Threading;
 using NUnit.Framework;
 
 namespace SelnoVan.Tests
@@ -41,6 +43,16 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(0, NUtils.ParseInt2("px"));
 			Assert.IsTrue(NUtils.HasFlag(unchecked((int)0x80000001), unchecked((int)0x80000000)));
 			Assert.IsFalse(NUtils.HasFlag(6, 1));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.AreEqual(3.5, NUtils.ParseDouble2("3.5kg"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Test]
@@ -54,6 +66,10 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(IP.Empty, IP.TryParse("1.2.3.x", IP.Empty));
 			Assert.IsFalse(IP.IsValidIP("1.2.3"));
 			Assert.Throws<ArgumentException>(delegate { IP.Parse("1.2.3.4.5"); });
+			IP none = null;
+			Assert.IsTrue(ip != null);
+			Assert.IsTrue(none == null);
+			Assert.IsFalse(none == ip);
 		}
 
 		[Test]
@@ -67,6 +83,7 @@ namespace SelnoVan.Tests
 			Assert.IsTrue(ArrayUtils.CompareUnordered(List("a", "b", null), List(null, "b", "a")));
 			Assert.IsFalse(ArrayUtils.CompareUnordered(List("a", "a", "b"), List("a", "b", "b")));
 			Assert.IsTrue(ArrayUtils.CompareUnordered((ArrayList)null, List()));
+			Assert.AreEqual(List(true, 1), ArrayUtils.DeepCopy(List(true, 1)));
 
 			int page = 5, pages;
 			ArrayList shown = ArrayUtils.DoPagination(List(1, 2, 3, 4, 5, 6, 7, 8, 9, 10), 4, ref page, out pages);
@@ -88,6 +105,8 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(new Pair("a", "b:c"), Pair.FromColonLine("a : b:c"));
 			Assert.AreEqual(new Pair("no colon", null), Pair.FromColonLine("no colon"));
 			Assert.AreEqual(new Pair(null, null), Pair.FromColonLine("  "));
+			Assert.IsFalse(new Pair("a", "b").Equals("a"));
+			Assert.IsFalse(new Triplet("a", "b", "c").Equals("a"));
 
 			ArrayList triplets = List(new Triplet("b", 1), new Triplet("a", 2), new Triplet(null, 3));
 			triplets.Sort(Triplet.FirstComparer);
