@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -43,7 +44,7 @@ namespace SelnoVan
 		{
 			_SessionId = null;
 
-			string url = "http://" + _Site + "/_ajax2.xml?cmd=sul.auth&v2=1";
+			string url = "https://" + _Site + "/_ajax2.xml?cmd=sul.auth&v2=1";
 			
 			Stream req = null;
 			try
@@ -84,8 +85,11 @@ namespace SelnoVan
 				// The request was never sent, so sign-in ends here, as at the end of AuthCB.
 				if (_ACB != null)
 					_ACB(this);
-				if (_Event != null)
-					_Event.Set();
+				lock (this)
+				{
+					if (_Event != null)
+						_Event.Set();
+				}
 			}
 			finally
 			{
@@ -100,8 +104,12 @@ namespace SelnoVan
 			if (!Execute())
 				return false;
 			_Event.WaitOne(TimeSpan.FromSeconds(60), true);
-			_Event.Close();
-			_Event = null;
+			// Under the same lock as every Set, so a late callback never sets a closed event.
+			lock (this)
+			{
+				_Event.Close();
+				_Event = null;
+			}
 			return (_SessionId != null);
 		}
 
@@ -120,7 +128,9 @@ namespace SelnoVan
 
 				string dataStr = Convert.ToBase64String(data);
 				Array.Reverse(rounder);
-				string roundStr = Convert.ToBase64String(rounder);
+				// The pad is kept protected for this user, so the stored entries alone do not give
+				// the password back.
+				string roundStr = Convert.ToBase64String(ProtectedData.Protect(rounder, null, DataProtectionScope.CurrentUser));
 
 				UploaderPref.SetEntry("b", dataStr);
 				UploaderPref.SetEntry("k", roundStr);
@@ -142,7 +152,7 @@ namespace SelnoVan
 			try
 			{
 				byte[] data = Convert.FromBase64String(b);
-				byte[] rounder = Convert.FromBase64String(k);
+				byte[] rounder = ProtectedData.Unprotect(Convert.FromBase64String(k), null, DataProtectionScope.CurrentUser);
 				if (data.Length != rounder.Length) return null;
 	
 				Array.Reverse(rounder);
@@ -240,8 +250,11 @@ namespace SelnoVan
 			if (_ACB != null)
 			 	_ACB(this);
 
-			if (_Event != null)
-				_Event.Set();
+			lock (this)
+			{
+				if (_Event != null)
+					_Event.Set();
+			}
 		}
 
 		private void TimerCB( object state )

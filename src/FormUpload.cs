@@ -305,6 +305,7 @@ namespace SelnoVan {
                 
                 if( _Stop ) {
                     Debug.WriteLine( "Force Stop on ComputeSize." );
+                    FileUtils.DeleteFile( destFilename );
                     return;
                 }
 
@@ -353,6 +354,10 @@ namespace SelnoVan {
                 finally {
                     if( bitmap != null )
                         bitmap.Dispose();
+                    // A temp file that did not become the upload copy is removed here, as
+                    // DeleteFiles only knows the recorded ones.
+                    if( image._UploadFile != destFilename )
+                        FileUtils.DeleteFile( destFilename );
                 }
                 // Here _CurImage counts processed images only to drive the progress bar; it is
                 // reset to 0 at the end, before uploads start counting.
@@ -375,7 +380,7 @@ namespace SelnoVan {
             
             // One URL is used for every image; batchNum is fixed once per process from the clock
             // ticks, so every batch in a session shares it.
-            string url = "http://" + _Auth.Site + "/_ajax2.xml?cmd=upload&sc=img&bn=" + batchNum + "&p=" + HttpUtils.UrlEncode( _AlbumPath );
+            string url = "https://" + _Auth.Site + "/_ajax2.xml?cmd=upload&sc=img&bn=" + batchNum + "&p=" + HttpUtils.UrlEncode( _AlbumPath );
 
             foreach( ImageUpload image in _Images ) {
                 if( _Stop )

@@ -49,6 +49,10 @@ namespace SelnoVan
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.ToString());
+                // A file that is there but could not be read is never saved over, so its entries
+                // are not lost; SetEntry then keeps values in memory only.
+                if (File.Exists(_FilePath))
+                    _FilePath = null;
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using NUnit.Framework;
 
 namespace SelnoVan.Tests
@@ -60,6 +61,12 @@ namespace SelnoVan.Tests
 			new Auth("site", "Ann@Example.com", "p#w", null, null).PersistAuth(true);
 			Assert.AreEqual("p#w", Auth.GetPPersistentStorage("ann@example.com"));
 			Assert.IsNull(Auth.GetPPersistentStorage("bob@example.com"));
+			// The stored entries alone do not give the password back.
+			byte[] b = Convert.FromBase64String(UploaderPref.GetEntry("b")), k = Convert.FromBase64String(UploaderPref.GetEntry("k"));
+			Array.Reverse(k);
+			for (int i = 0; i < b.Length && i < k.Length; i++)
+				b[i] ^= k[i];
+			StringAssert.DoesNotContain("p#w", Encoding.UTF8.GetString(b));
 
 			new Auth("site", "ann@example.com", "p#w", null, null).PersistAuth(false);
 			Assert.IsNull(Auth.GetPPersistentStorage("ann@example.com"));

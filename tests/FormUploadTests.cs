@@ -4,12 +4,14 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
+using SelnoVan.Stubs;
 
 namespace SelnoVan.Tests
 {
@@ -111,15 +113,17 @@ namespace SelnoVan.Tests
 			bool received = false;
 			Thread site = new Thread(delegate()
 			{
-				using (Socket client = slow.AcceptSocket())
+				using (SslStream client = new SslStream(new NetworkStream(slow.AcceptSocket(), true)))
 				{
+					client.AuthenticateAsServer(SiteStub.Certificate());
 					string request = "";
 					byte[] buffer = new byte[65536];
 					while (!request.EndsWith("--\r\n"))
-						request += Encoding.ASCII.GetString(buffer, 0, client.Receive(buffer));
+						request += Encoding.ASCII.GetString(buffer, 0, client.Read(buffer, 0, buffer.Length));
 					received = true;
 					Thread.Sleep(2000);
-					client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"));
+					byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n");
+					client.Write(answer, 0, answer.Length);
 				}
 			});
 			site.Start();

@@ -1,6 +1,8 @@
 // SiteStub: a small stand-in for the photo site that SelnoVan signs in to and uploads to. It
-// answers only the requests that src/Auth.cs and src/FormUpload.cs send, on 127.0.0.1, and keeps
-// its users, albums and photos in plain files under a data folder.
+// answers only the requests that src/Auth.cs and src/FormUpload.cs send, over HTTPS on 127.0.0.1,
+// and keeps its users, albums and photos in plain files under a data folder. Its certificate,
+// SiteStub.pfx beside the program, is made by the build (SiteStub.csproj) with SiteStub.crt, which
+// the client trusts once that is added to Mono's store (cert-sync --user SiteStub.crt).
 //
 //     mono SiteStub.exe -port PORT -data DIR [-session-uploads N]
 //
@@ -14,9 +16,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Web;
+using Mono.Security.Interface;
 
 namespace SelnoVan.Stubs
 {
@@ -55,11 +59,17 @@ namespace SelnoVan.Stubs
 			return 0;
 		}
 
+		/// <summary>The certificate made by the build, beside this program.</summary>
+		public static X509Certificate2 Certificate()
+		{
+			return new X509Certificate2(Path.Combine(Path.GetDirectoryName(typeof(SiteStub).Assembly.Location), "SiteStub.pfx"), "");
+		}
+
 		/// <summary>Listens on 127.0.0.1:port and answers requests on a background thread.</summary>
 		public void Start(int port)
 		{
-			_Listener = new HttpListener();
-			_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			_Listener = MonoTlsProviderFactory.CreateHttpListener(Certificate());
+			_Listener.Prefixes.Add("https://127.0.0.1:" + port + "/");
 			_Listener.Start();
 			Console.WriteLine("Listening on 127.0.0.1:" + port + ", data in " + _Data);
 			Thread thread = new Thread(Serve);
