@@ -895,14 +895,12 @@ namespace SelnoVan
 
 			Debug.WriteLine( "Copy compress [" + sourceFile + "] into [" + targetFile + "]" );
 
-			//  use temp file to avoid loss of integrity..
-			string tmpFile = Path.GetTempFileName();
 			byte[] data = ReadAllBytes( sourceFile );
 			if ( data == null )
-			{
-				DeleteFile( tmpFile );
 				return false;
-			}
+
+			//  use temp file to avoid loss of integrity..
+			string tmpFile = Path.GetTempFileName();
 
 			FileInfo fiSource = new FileInfo( sourceFile );
 

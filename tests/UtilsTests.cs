@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Globalization;
-using System.Threading;
 using NUnit.Framework;
 
 namespace SelnoVan.Tests
@@ -26,7 +24,8 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(1 ^ (2 << 8) ^ 3 ^ (4 << 8) ^ (5 << 16) ^ (6 << 24), Checksum.GetStaticHashCode(new byte[] { 1, 2, 3, 4, 5, 6 }));
 		}
 
-		[Test]
+		// A culture whose decimal separator is ',' and whose group separator is '.'.
+		[Test, SetCulture("de-DE")]
 		public void NUtilsRules()
 		{
 			Assert.AreEqual(0, NUtils.Divide1024(0L));
@@ -43,16 +42,7 @@ namespace SelnoVan.Tests
 			Assert.AreEqual(0, NUtils.ParseInt2("px"));
 			Assert.IsTrue(NUtils.HasFlag(unchecked((int)0x80000001), unchecked((int)0x80000000)));
 			Assert.IsFalse(NUtils.HasFlag(6, 1));
-			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-			try
-			{
-				Assert.AreEqual(3.5, NUtils.ParseDouble2("3.5kg"));
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
+			Assert.AreEqual(3.5, NUtils.ParseDouble2("3.5kg"));
 		}
 
 		[Test]
