@@ -113,27 +113,27 @@ namespace SelnoVan
 			return (_SessionId != null);
 		}
 
-		public void PersistAuth(bool saveP)
+		public void PersistAuth(bool savePassword)
 		{
 			UploaderPref.SetEntry("User", _Email);
 			UploaderPref.SetEntry("Site", _Site);
 			
-			if (saveP)
+			if (savePassword)
 			{
 				byte[] data = Encoding.UTF8.GetBytes( _Email.ToLower() + "#" + _Password);
-				byte[] rounder = SecUtils.GetRandomBytes(data.Length);
+				byte[] pad = SecUtils.GetRandomBytes(data.Length);
 
 				for (int i=0; i<data.Length; i++)
-					data[i] = (byte)(data[i] ^ rounder[i]);
+					data[i] = (byte)(data[i] ^ pad[i]);
 
 				string dataStr = Convert.ToBase64String(data);
-				Array.Reverse(rounder);
+				Array.Reverse(pad);
 				// The pad is kept protected for this user, so the stored entries alone do not give
 				// the password back.
-				string roundStr = Convert.ToBase64String(ProtectedData.Protect(rounder, null, DataProtectionScope.CurrentUser));
+				string padStr = Convert.ToBase64String(ProtectedData.Protect(pad, null, DataProtectionScope.CurrentUser));
 
 				UploaderPref.SetEntry("b", dataStr);
-				UploaderPref.SetEntry("k", roundStr);
+				UploaderPref.SetEntry("k", padStr);
 			}
 			else
 			{
@@ -141,7 +141,7 @@ namespace SelnoVan
 			}
 		}
 
-		public static string GetPPersistentStorage(string email)
+		public static string GetStoredPassword(string email)
 		{
 			if (!StringUtils.HasValue(email)) return null;
 
@@ -152,12 +152,12 @@ namespace SelnoVan
 			try
 			{
 				byte[] data = Convert.FromBase64String(b);
-				byte[] rounder = ProtectedData.Unprotect(Convert.FromBase64String(k), null, DataProtectionScope.CurrentUser);
-				if (data.Length != rounder.Length) return null;
+				byte[] pad = ProtectedData.Unprotect(Convert.FromBase64String(k), null, DataProtectionScope.CurrentUser);
+				if (data.Length != pad.Length) return null;
 	
-				Array.Reverse(rounder);
+				Array.Reverse(pad);
 				for (int i=0; i<data.Length; i++)
-					data[i] = (byte)(data[i] ^ rounder[i]);
+					data[i] = (byte)(data[i] ^ pad[i]);
 
 				string str = Encoding.UTF8.GetString(data);
 				if (!StringUtils.StartsWith(str, email + "#")) return null;

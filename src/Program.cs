@@ -48,7 +48,7 @@ namespace SelnoVan
 			// A password from the stored sign-in stays stored.
 			if (password == null)
 			{
-				password = Auth.GetPPersistentStorage(user);
+				password = Auth.GetStoredPassword(user);
 				save |= (password != null);
 			}
 

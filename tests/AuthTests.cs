@@ -59,8 +59,8 @@ namespace SelnoVan.Tests
 		public void StoredPasswordComesBackOnlyForTheSameEmail()
 		{
 			new Auth("site", "Ann@Example.com", "p#w", null, null).PersistAuth(true);
-			Assert.AreEqual("p#w", Auth.GetPPersistentStorage("ann@example.com"));
-			Assert.IsNull(Auth.GetPPersistentStorage("bob@example.com"));
+			Assert.AreEqual("p#w", Auth.GetStoredPassword("ann@example.com"));
+			Assert.IsNull(Auth.GetStoredPassword("bob@example.com"));
 			// The stored entries alone do not give the password back.
 			byte[] b = Convert.FromBase64String(UploaderPref.GetEntry("b")), k = Convert.FromBase64String(UploaderPref.GetEntry("k"));
 			Array.Reverse(k);
@@ -69,7 +69,7 @@ namespace SelnoVan.Tests
 			StringAssert.DoesNotContain("p#w", Encoding.UTF8.GetString(b));
 
 			new Auth("site", "ann@example.com", "p#w", null, null).PersistAuth(false);
-			Assert.IsNull(Auth.GetPPersistentStorage("ann@example.com"));
+			Assert.IsNull(Auth.GetStoredPassword("ann@example.com"));
 		}
 	}
 }
