@@ -142,27 +142,27 @@ namespace SelnoVan {
 		public object Clone() {
 			// Shallow copy first; afterwards any field that implements ICloneable is replaced by
 			// its own clone, and every other field stays shared.
-			Triplet pair = (Triplet)this.MemberwiseClone();
+			Triplet copy = (Triplet)this.MemberwiseClone();
 			
 			if (_First != null) {
 				ICloneable obj = _First as ICloneable;
 				if (obj != null)
-					pair._First = obj.Clone();
+					copy._First = obj.Clone();
 			}			
 				
 			if (_Second != null) {
 				ICloneable obj = _Second as ICloneable;
 				if (obj != null)
-					pair._Second = obj.Clone();
+					copy._Second = obj.Clone();
 			}
 
 			if (_Third != null) {
 				ICloneable obj = _Third as ICloneable;
 				if (obj != null)
-					pair._Third = obj.Clone();
+					copy._Third = obj.Clone();
 			}
 			
-			return pair;
+			return copy;
 		}
 
 		/// <summary>
@@ -170,18 +170,18 @@ namespace SelnoVan {
 		/// set but not IComparable, the call below throws.
 		/// </summary>
 		public int CompareTo(object y) {
-			Triplet yPoint = y as Triplet;
-			if (yPoint == null)
+			Triplet yTriplet = y as Triplet;
+			if (yTriplet == null)
 				return -1;
 			
 			if (_First == null) {
-				if (yPoint._First == null)
+				if (yTriplet._First == null)
 					return 0;
 				else
 					return -1;
 			} else {
-				IComparable winner = _First as IComparable;
-				return winner.CompareTo(yPoint._First);
+				IComparable icomp = _First as IComparable;
+				return icomp.CompareTo(yTriplet._First);
 			}
 		}
 		
@@ -200,17 +200,17 @@ namespace SelnoVan {
 				} else if (y == null)
 					return 1;
 				
-				Triplet xPoint = (Triplet)x;
-				Triplet yPoint = (Triplet)y;
+				Triplet xTriplet = (Triplet)x;
+				Triplet yTriplet = (Triplet)y;
 				
-				if (xPoint._First == null) {
-					if (yPoint._First == null)
+				if (xTriplet._First == null) {
+					if (yTriplet._First == null)
 						return 0;
 					else
 						return -1;
 				} else {
-					IComparable winner = xPoint._First as IComparable;
-					return winner.CompareTo(yPoint._First);
+					IComparable icomp = xTriplet._First as IComparable;
+					return icomp.CompareTo(yTriplet._First);
 				}
 			}
 		}
