@@ -368,14 +368,14 @@ namespace SelnoVan
 
 			// Marks al2 items already matched so each one pairs with only one item of al1; this
 			// makes {a,a,b} differ from {a,b,b}.
-			bool[] ordered = new bool[n2];
+			bool[] matched = new bool[n2];
 			for ( int i1 = 0; i1 < n1; i1++ )
 			{
 				object o1 = al1[i1];
 				bool found = false;
 				for ( int i2 = 0; i2 < n2; i2++ )
 				{
-					if ( ordered[i2] )
+					if ( matched[i2] )
 						continue;
 					object o2 = al2[i2];
 					if ( o1 == null )
@@ -383,7 +383,7 @@ namespace SelnoVan
 						if ( o2 == null )
 						{
 							found = true;
-							ordered[i2] = true;
+							matched[i2] = true;
 							break;
 						}
 					}
@@ -392,7 +392,7 @@ namespace SelnoVan
 						if ( o1.Equals(o2) )
 						{
 							found = true;
-							ordered[i2] = true;
+							matched[i2] = true;
 							break;
 						}
 					}
@@ -454,14 +454,14 @@ namespace SelnoVan
 			if ( n1 == 0 )
 				return true;
 
-			bool[] ordered = new bool[n2];
+			bool[] matched = new bool[n2];
 			for ( int i1 = 0; i1 < n1; i1++ )
 			{
 				object o1 = a1.GetValue(i1);
 				bool found = false;
 				for ( int i2 = 0; i2 < n2; i2++ )
 				{
-					if ( ordered[i2] )
+					if ( matched[i2] )
 						continue;
 					object o2 = a2.GetValue(i2);
 					if ( o1 == null )
@@ -469,7 +469,7 @@ namespace SelnoVan
 						if ( o2 == null )
 						{
 							found = true;
-							ordered[i2] = true;
+							matched[i2] = true;
 							break;
 						}
 					}
@@ -478,7 +478,7 @@ namespace SelnoVan
 						if ( o1.Equals(o2) )
 						{
 							found = true;
-							ordered[i2] = true;
+							matched[i2] = true;
 							break;
 						}
 					}

@@ -559,9 +559,9 @@ namespace SelnoVan {
             // Confirmation is needed only while the worker is still running; the worker sets _Stop
             // when it finishes or is cancelled.
             if( !_Stop ) {
-                DialogResult result2 = MessageBox.Show( this, "Are you sure you want to cancel?\r\nClick 'No' to continue uploading.", "Cancel Upload", 
+                DialogResult result = MessageBox.Show( this, "Are you sure you want to cancel?\r\nClick 'No' to continue uploading.", "Cancel Upload", 
                     MessageBoxButtons.YesNo );
-                if( result2 == DialogResult.No ) {
+                if( result == DialogResult.No ) {
                     e.Cancel = true;
                     return;
                 }

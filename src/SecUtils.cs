@@ -20,9 +20,9 @@ namespace SelnoVan
     public class SecUtils
     {
 
-        static private char[]  _PasswordSet1;
-        static private char[]  _PasswordSet2;
-        static private char[]  _PasswordSet3;
+        static private char[]  _PasswordLetters;
+        static private char[]  _PasswordDigits;
+        static private char[]  _PasswordSymbols;
         static private char[]  _PasswordSimple;
 
         static private RandomNumberGenerator _RNG;
@@ -35,9 +35,9 @@ namespace SelnoVan
          */
         static SecUtils()
         {
-            _PasswordSet1   = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray(); 
-            _PasswordSet2   = "0123456789".ToCharArray();
-            _PasswordSet3   = "~!@#$%^&*()-_=+[]{}\\|;:,.<>?/".ToCharArray();
+            _PasswordLetters = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray(); 
+            _PasswordDigits  = "0123456789".ToCharArray();
+            _PasswordSymbols = "~!@#$%^&*()-_=+[]{}\\|;:,.<>?/".ToCharArray();
             // The simple set leaves out 'l', 'O', '0' and '1'.
             _PasswordSimple = "abcdefghijkmnopqrstuvwxyzABCDEFGHIJKLMNPQRSTUVWXYZ23456789".ToCharArray();
 
@@ -150,12 +150,12 @@ namespace SelnoVan
             if (strong)
             {
                 if (length < 8) length = 8;
-                bool j1, j2, j3;
+                bool hasLetter, hasDigit, hasSymbol;
                 StringBuilder sb;
                 do
                 {
                     sb = new StringBuilder(length);
-                    j1 = j2 = j3 = false;
+                    hasLetter = hasDigit = hasSymbol = false;
                     for (int j = 0; j < length;  ++j)
                     {
                         // For each character, one of the three sets is picked first, then one
@@ -165,18 +165,18 @@ namespace SelnoVan
 
                         if (k == 0)
                         {
-                            j1 = true;
-                            cc = _PasswordSet1;
+                            hasLetter = true;
+                            cc = _PasswordLetters;
                         }
                         else if (k == 1)
                         {
-                            j2 = true;
-                            cc = _PasswordSet2;
+                            hasDigit = true;
+                            cc = _PasswordDigits;
                         }
                         else
                         {
-                            j3 = true;
-                            cc = _PasswordSet3;
+                            hasSymbol = true;
+                            cc = _PasswordSymbols;
                         }
 
                         int k2 = GetRandomInt();
@@ -184,7 +184,7 @@ namespace SelnoVan
                         sb.Append(c);
                     }
 
-                } while (!j1 || !j2 || !j3);
+                } while (!hasLetter || !hasDigit || !hasSymbol);
 
                 return sb.ToString();
             }
