@@ -409,8 +409,8 @@ namespace SelnoVan
 			ArrayList results = new ArrayList();
 			foreach ( string d in drives )
 			{
-				// A drive type of 3 is the only one kept; every other type is skipped.
-				if ( GetDriveType( d ) != 3 )
+				// Fixed drives are the only ones kept; every other type is skipped.
+				if ( GetDriveType( d ) != (int)DriveType.Fixed )
 					continue;
 
 				//  make sure drive is in the right range for this app
@@ -429,33 +429,33 @@ namespace SelnoVan
 		/// <summary>Return the free space on a drive in bytes.</summary>
 		public static long GetDriveFreeSpace( string drive )
 		{
-			long result, n1, n2, n3;
-			result = GetDiskFreeSpaceEx( drive, out n1, out n2, out n3 );
+			long freeToCaller, total, totalFree;
+			GetDiskFreeSpaceEx( drive, out freeToCaller, out total, out totalFree );
 
 			// The return value of the call is not checked, so on failure the output values are
 			// whatever the call leaves in them.
-			return n3;
+			return totalFree;
 		}
 
 
 		/// <summary>Return the used space on a drive in bytes.</summary>
 		public static long GetDriveUsedSpace( string drive )
 		{
-			long result, n1, n2, n3;
-			result = GetDiskFreeSpaceEx( drive, out n1, out n2, out n3 );
+			long freeToCaller, total, totalFree;
+			GetDiskFreeSpaceEx( drive, out freeToCaller, out total, out totalFree );
 
 			// Used space is total bytes minus total free bytes, and is not limited to the space
 			// the caller can use.
-			return n2 - n3;
+			return total - totalFree;
 		}
 
 		/// <summary>Return the total space on a drive in bytes.</summary>
 		public static long GetDriveTotalSpace( string drive )
 		{
-			long result, n1, n2, n3;
-			result = GetDiskFreeSpaceEx( drive, out n1, out n2, out n3 );
+			long freeToCaller, total, totalFree;
+			GetDiskFreeSpaceEx( drive, out freeToCaller, out total, out totalFree );
 
-			return n2;
+			return total;
 		}
 
 
