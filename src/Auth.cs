@@ -162,8 +162,7 @@ namespace SelnoVan
 				string str = Encoding.UTF8.GetString(data);
 				if (!StringUtils.StartsWith(str, email + "#")) return null;
 	
-				string password = str.Substring(email.Length+1);
-				return password;
+				return str.Substring(email.Length+1);
 			}
 			catch
 			{

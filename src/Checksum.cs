@@ -20,8 +20,7 @@ namespace SelnoVan {
             }
             // The 16-byte digest fills a Guid exactly; the Guid's string form reorders the first
             // eight bytes.
-            Guid g = new Guid( hash );
-            return g;
+            return new Guid( hash );
         }
 
         public static byte[] ComputeMD5ToBytes( string str ) {
@@ -46,10 +45,8 @@ namespace SelnoVan {
         /// by 0, 1 and 2. The result starts from length &lt;&lt; 16, so the length is mixed in.
         /// </summary>
         public static int ComputeCheapHash( byte[] bytes, int length ) {
-            int realLength = length;
-
-            int remainder = realLength % 7;
-            int evenLength = realLength - remainder;
+            int remainder = length % 7;
+            int evenLength = length - remainder;
 
             int ret = length << 16;
             for( int i = 0 ; i < evenLength ; i += 7 ) {
@@ -60,7 +57,7 @@ namespace SelnoVan {
             }
 
             int shift = 0;
-            for( int i = evenLength ; i < realLength ; i++ ) {
+            for( int i = evenLength ; i < length ; i++ ) {
                 ret ^= bytes[i] << shift;
                 shift++;
             }
@@ -119,7 +116,7 @@ namespace SelnoVan {
             }
 
             // Arithmetic is unchecked by default, so the overflow just wraps.
-            return (int)( hash + ( hash2 * 1566083941 ) );
+            return hash + ( hash2 * 1566083941 );
         }
 
         public static int GetStaticHashCode( Guid g ) {

@@ -902,8 +902,6 @@ namespace SelnoVan
 			//  use temp file to avoid loss of integrity..
 			string tmpFile = Path.GetTempFileName();
 
-			FileInfo fiSource = new FileInfo( sourceFile );
-
 			FileStream fs = null;
 			GZipStream gzs = null;
 			bool compressed = false;
@@ -1157,7 +1155,6 @@ namespace SelnoVan
 			Debug.WriteLine( "Copied " + filesToCopy.Count + " files to " + targetDir );
 
 			DirectoryInfo[] dirsSrc = diSrc.GetDirectories();
-			DirectoryInfo[] dirsTarg = diTarg.GetDirectories();
 
 			//  now sync subdirs
 			foreach ( DirectoryInfo diSrcCur in dirsSrc )

@@ -12,7 +12,7 @@ namespace SelnoVan
 
 		public IP()
 		{
-			_Address = (uint)0;
+			_Address = 0;
 		}
 
 		public IP(uint address)
@@ -74,8 +74,7 @@ namespace SelnoVan
 				address = (address<<8) + num;
 			}
 
-			IP ip = new IP(address);
-			return ip;
+			return new IP(address);
 		}
 
 		public static IP TryParse(string dotQuad, IP defaultValue) 
@@ -96,8 +95,7 @@ namespace SelnoVan
 				address = (address<<8) + num;
 			}
 
-			IP ip = new IP(address);
-			return ip;
+			return new IP(address);
 		}
 
 		public static bool IsValidIP(string dotQuad)

@@ -120,7 +120,6 @@ namespace SelnoVan
                 return;
 
             // copy exif
-            PropertyItem[] propItems = new PropertyItem[bmOrig.PropertyItems.Length];
             foreach (PropertyItem piOrig in bmOrig.PropertyItems)
             {
                 try
@@ -274,7 +273,6 @@ namespace SelnoVan
         public static Bitmap CreateThumbnail(string origFile, int maxWidth, int maxHeight)
         {
             Bitmap bmOrig = null;
-            Bitmap bmThumb = null;
             try
             {
                 bmOrig = new Bitmap(origFile);
@@ -283,9 +281,7 @@ namespace SelnoVan
                 int height = bmOrig.Height;
                 RecalcImageSize(ref width, ref height, maxWidth, maxHeight);
 
-                bmThumb = ((Bitmap)bmOrig.GetThumbnailImage(width, height, null, IntPtr.Zero));
-
-                return bmThumb;
+                return (Bitmap)bmOrig.GetThumbnailImage(width, height, null, IntPtr.Zero);
             }
             catch (Exception ex)
             {

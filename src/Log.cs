@@ -83,8 +83,7 @@ namespace SelnoVan
 			sbMessage.Append("[Message]\n");
 			sbMessage.Append(errorMessage);
 			sbMessage.Append("\n");
-			String error = sbMessage.ToString();
-			Trace.Fail(error);
+			Trace.Fail(sbMessage.ToString());
 		}
 		
 		public static void SiteFatalError(String errorMessage,  params Object[] parList)
@@ -117,9 +116,8 @@ namespace SelnoVan
 			sbMessage.Append("[UserMessage]\n");
 			sbMessage.Append(userErrorMessage);
 			sbMessage.Append("\n");
-			String msg = sbMessage.ToString();
 			// Goes to Debug only, so release builds drop user messages.
-			Debug.WriteLine(msg);
+			Debug.WriteLine(sbMessage.ToString());
 		}
 	}
 	

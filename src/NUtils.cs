@@ -290,10 +290,7 @@ namespace SelnoVan
         /// </summary>
         static public bool HasFlag(object flags, object flagToTest)
         {
-            int flags2 = (int)flags;
-            int flagToTest2 = (int)flagToTest;
-
-            return ((flags2 & flagToTest2) != 0);
+            return (((int)flags & (int)flagToTest) != 0);
         }
 
 
@@ -312,7 +309,7 @@ namespace SelnoVan
             // false.
             try
             {
-                Guid testguid = new Guid(guid);
+                new Guid(guid);
             }
             catch
             {
@@ -330,8 +327,7 @@ namespace SelnoVan
         {
             try
             {
-                Guid gd = new Guid(guid);
-                return gd;
+                return new Guid(guid);
             }
             catch
             {

@@ -158,9 +158,9 @@ namespace SelnoVan
 
 				// Values are stored as their ToString text, and a Pair whose First is null is left
 				// out.
-				object sc = ( p.Second == null ? null : p.Second.ToString() );
+				string sc = ( p.Second == null ? null : p.Second.ToString() );
 
-				nvc.Add( p.First.ToString(), sc as string );
+				nvc.Add( p.First.ToString(), sc );
 			}
 
 			return nvc;

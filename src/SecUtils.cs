@@ -108,7 +108,7 @@ namespace SelnoVan
         {
             byte[] buffer = new byte[2];
             lock (_RNG) { _RNG.GetBytes(buffer); }
-            return (ushort)(buffer[0] + (ushort)(buffer[1] << 8));
+            return (ushort)(buffer[0] + (buffer[1] << 8));
         }
 
         static public short GetRandomShort()
@@ -132,8 +132,8 @@ namespace SelnoVan
             lock (_RNG) { _RNG.GetBytes(buffer); }
 
             uint l1, l2;
-            l1 = (uint)(buffer[0] + (uint)(buffer[1] << 8) + (uint)(buffer[2] << 16) + (uint)(buffer[3] << 24));
-            l2 = (uint)(buffer[4] + (uint)(buffer[5] << 8) + (uint)(buffer[6] << 16) + (uint)(buffer[7] << 24));
+            l1 = buffer[0] + (uint)(buffer[1] << 8) + (uint)(buffer[2] << 16) + (uint)(buffer[3] << 24);
+            l2 = buffer[4] + (uint)(buffer[5] << 8) + (uint)(buffer[6] << 16) + (uint)(buffer[7] << 24);
             // The first four bytes form the low 32 bits and the next four form the high 32 bits.
             return l1 + ((ulong)l2 << 32);
         }
@@ -277,8 +277,7 @@ namespace SelnoVan
                 // ciphertext would be missing from ms.
                 cs.FlushFinalBlock();
 
-                byte[] res = ms.ToArray();
-                return res;
+                return ms.ToArray();
             }
             catch(Exception e)
             {
@@ -426,8 +425,7 @@ namespace SelnoVan
             // UTF-8, so non-ASCII characters keep their own bytes; ASCII text gives the same MAC.
             byte[] strBytes = Encoding.UTF8.GetBytes(str);
 
-            byte[] hashBytes = hmac.ComputeHash(strBytes);
-            return hashBytes;
+            return hmac.ComputeHash(strBytes);
         }
 
 

@@ -652,7 +652,7 @@ namespace SelnoVan {
 			// elements blank ones are skipped.
 			int length = 3;
 			for (int i=0; i < strings.Length; ++i) {
-				string str = (string)strings[i];
+				string str = strings[i];
 				if (str == null)
 					continue;
 				length += str.Length + separator.Length;
@@ -660,7 +660,7 @@ namespace SelnoVan {
 			
 			StringBuilder sb = new StringBuilder(length);
 			for (int i=0; i < strings.Length; ++i) {
-				string str = (string)strings[i];
+				string str = strings[i];
 				if (! HasValue(str))
 					continue;
 				
