@@ -180,9 +180,7 @@ namespace SelnoVan
 				resp = (HttpWebResponse)_Req.EndGetResponse(iar);
 				_Req = null;
 
-				int respCode = (int)resp.StatusCode;
-
-				if (respCode==200)
+				if (resp.StatusCode == HttpStatusCode.OK)
 				{
 					WebHeaderCollection whc = resp.Headers;
 					string[] setCookie = whc.GetValues("Set-Cookie");
