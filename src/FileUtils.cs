@@ -970,7 +970,7 @@ namespace SelnoVan
 			fiTarget.LastAccessTime = fiSource.LastAccessTime;
 			fiTarget.LastAccessTimeUtc = fiSource.LastAccessTimeUtc;
 			fiTarget.LastWriteTime = fiSource.LastWriteTime;
-			fiTarget.LastWriteTimeUtc = fiTarget.LastWriteTimeUtc;
+			fiTarget.LastWriteTimeUtc = fiSource.LastWriteTimeUtc;
 
 			return true;
 		}
