@@ -494,12 +494,12 @@ namespace SelnoVan {
 			
 			int halfChars = maxChars / 2;
 			
-			int temp = maxChars - 3;
+			int cut = maxChars - 3;
 			// Walks back from index maxChars-3, which leaves room for the ellipsis, looking for
-			// whitespace, punctuation or a symbol to break on. The result is 'temp' characters
+			// whitespace, punctuation or a symbol to break on. The result is 'cut' characters
 			// plus "...".
-			while (temp > halfChars) {
-				char c = phrase[temp];
+			while (cut > halfChars) {
+				char c = phrase[cut];
 				if (char.IsLetterOrDigit(c)) {
 				// We are ok
 				} else if (char.IsWhiteSpace(c)) {
@@ -507,16 +507,16 @@ namespace SelnoVan {
 				} else if (char.IsPunctuation(c) || char.IsSeparator(c) || char.IsSymbol(c)) {
 					break;
 				}
-				--temp;
+				--cut;
 			}
 			
 			// No break was found in the upper half, so the cut is a hard one at maxChars-3
 			// characters, which leaves room for the ellipsis.
-			if (temp == halfChars) {
+			if (cut == halfChars) {
 				return phrase.Substring(0, maxChars - 3) + "...";
 			}
 			
-			return phrase.Substring(0, temp) + "...";
+			return phrase.Substring(0, cut) + "...";
 		}
 		
 		
